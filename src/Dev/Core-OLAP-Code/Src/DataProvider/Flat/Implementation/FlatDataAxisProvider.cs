@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Infragistics.Olap.Core.Data;
 using System.Threading.Tasks;
-using Infragistics.Olap.Core.Data.Internal;
+using Tuple = Infragistics.Olap.Core.Data.Tuple;
 
 namespace Infragistics.Olap.Core
 {
@@ -249,7 +249,7 @@ namespace Infragistics.Olap.Core
         {
             var list = new List<KeyValuePair<Tuple, IList<RowMetadata>>>();
 
-            foreach (var metadataItem in partialAxisProvider.GetPositionsMetadata())
+            foreach (Tuple metadataItem in partialAxisProvider.GetPositionsMetadata())
             {
                 var rowsMetadata = partialAxisProvider.GetTupleRowsMetadata(metadataItem);
                 list.Add(new KeyValuePair<Tuple, IList<RowMetadata>>(metadataItem, rowsMetadata));
