@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Infragistics.Olap.Core.Data
 {
@@ -34,10 +33,7 @@ namespace Infragistics.Olap.Core.Data
                 members = new List<Member>();
                 _levelMembers.Add(member.LevelUniqueName, members);
             }
-            if (!members.Any(m => m.UniqueName == member.UniqueName))
-            {
-                members.Add(member);
-            }
+            members.Add(member);
         }
 
         /// <summary>
@@ -53,13 +49,7 @@ namespace Infragistics.Olap.Core.Data
         /// </summary>
         public bool TryGetMembersForLevel(string levelUniqueName, ref IList<Member> members)
         {
-            IList<Member> levelMembers;
-            if (_levelMembers.TryGetValue(levelUniqueName, out levelMembers))
-            {
-                members = new List<Member>(levelMembers);
-                return true;
-            }
-            return false;
+            return _levelMembers.TryGetValue(levelUniqueName, out members);
         }
     }
 }
