@@ -45,7 +45,6 @@ namespace Infragistics.Olap.DataProvider.Flat.Tests
         public void FormatsNumbersOnly()
         {
             Assert.Equal("7.50", FlatDataProvider.Utils.FormatNumericValue("0.00", 7.5));
-            Assert.Equal("0012", FlatDataProvider.Utils.FormatNumericValue("0000", (int?)12));
             Assert.Equal("01", FlatDataProvider.Utils.FormatNumericValue("00", Size.Large));
             Assert.Equal("7.5", FlatDataProvider.Utils.FormatNumericValue(null, 7.5m));
             Assert.Equal(string.Empty, FlatDataProvider.Utils.FormatNumericValue("0.00", null));

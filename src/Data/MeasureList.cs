@@ -16,9 +16,9 @@ namespace Infragistics.Olap.Core.Data
         }
 
         /// <summary>
-        /// Gets or sets the unique name of the element.
+        /// Gets the unique name of the element; the measures have none.
         /// </summary>
-        public string UniqueName { get; set; }
+        public string UniqueName { get; private set; }
 
         /// <summary>
         /// Gets the measures.
