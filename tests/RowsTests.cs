@@ -12,11 +12,16 @@ namespace Infragistics.Olap.DataProvider.Flat.Tests
         {
             var table = new TableMetadata(Pivot.Sales());
             Assert.Equal(5, table.RowsCount);
-            table.Insert(2, new RowMetadata(new Sale()));
-            table.Insert(6, new RowMetadata(new Sale()));
+            var first = new RowMetadata(new Sale());
+            var last = new RowMetadata(new Sale());
+            table.Insert(2, first);
+            table.Insert(6, last);
             Assert.Equal(7, table.RowsCount);
             table.RemoveAt(0);
             Assert.Equal(6, table.RowsCount);
+            Assert.Equal(6, table.RowsMetadataList.Count);
+            Assert.Same(first, table.RowsMetadataList[1]);
+            Assert.Same(last, table.RowsMetadataList[5]);
         }
 
         [Fact]

@@ -107,6 +107,7 @@ namespace Infragistics.Olap.Core
             }
             Array.Copy(_dataRowsMetadata, index, _dataRowsMetadata, index + 1, _size - index);
             _dataRowsMetadata[index] = rowMetadata;
+            _dataRowsMetadataList.Insert(index, rowMetadata);
             _size++;
         }
 
@@ -119,6 +120,7 @@ namespace Infragistics.Olap.Core
             _size--;
             Array.Copy(_dataRowsMetadata, index + 1, _dataRowsMetadata, index, _size - index);
             Array.Resize(ref _dataRowsMetadata, _size);
+            _dataRowsMetadataList.RemoveAt(index);
 
         }
 
