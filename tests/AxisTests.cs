@@ -44,9 +44,39 @@ namespace Infragistics.Olap.DataProvider.Flat.Tests
             rows.ResetAxis(new List<ICoreOlapElement> { pivot.Product });
             Assert.Equal(new[] { "Tea 17.50 9", "Coffee 27.50 6" }, Pivot.Grid(await pivot.Provider.EvaluateResult(columns, rows, pivot.Measures)));
 
+            var measureRows = pivot.Axis(pivot.MeasureList(), pivot.Product);
+            await pivot.Provider.EvaluateResult(null, measureRows, pivot.Measures);
+            measureRows.ResetAxis(new List<ICoreOlapElement> { pivot.MeasureList(), pivot.Geography, pivot.Product });
+            var tuples = (await pivot.Provider.EvaluateResult(null, measureRows, pivot.Measures)).Axes[0].Tuples;
+            Assert.Equal("Amount/Europe/Tea", string.Join("/", tuples[0].Members.Select(m => m.Caption)));
+            Assert.Equal(8, tuples.Count);
+
+            var empty = pivot.Axis();
+            empty.Axis = new Axis(new List<Tuple>(), 0);
+            empty.ResetAxis(new List<ICoreOlapElement> { pivot.Product });
+            Assert.Equal(new[] { "Tea 17.50 9", "Coffee 27.50 6" }, Pivot.Grid(await pivot.Provider.EvaluateResult(columns, empty, pivot.Measures)));
+
             var fresh = pivot.Axis(pivot.Geography);
             fresh.ResetAxis(new List<ICoreOlapElement> { pivot.Product });
             Assert.Equal(new[] { "Tea 17.50 9", "Coffee 27.50 6" }, Pivot.Grid(await pivot.Provider.EvaluateResult(columns, fresh, pivot.Measures)));
+        }
+
+        [Fact]
+        public async Task AnAxisThatFailsFaultsTheEvaluation()
+        {
+            var pivot = await Pivot.Create();
+            var fail = true;
+            pivot.Geography.SortKeyCallback = (member, caption) => fail ? throw new FormatException(caption) : caption;
+            Func<Task, Task> faults = async (evaluation) =>
+                Assert.IsType<FormatException>((await Assert.ThrowsAsync<AggregateException>(() => evaluation.WaitAsync(TimeSpan.FromSeconds(10)))).GetBaseException());
+
+            await faults(pivot.Provider.EvaluateResult(pivot.Axis(pivot.MeasureList()), pivot.Axis(pivot.Geography), pivot.Measures));
+            fail = false;
+            var (columns, rows) = await pivot.Evaluate();
+            fail = true;
+            await faults(pivot.Expand(columns, rows, "Europe"));
+            rows.ResetAxis(new List<ICoreOlapElement> { pivot.Product, pivot.Geography });
+            await faults(pivot.Provider.EvaluateResult(columns, rows, pivot.Measures));
         }
 
         [Fact]

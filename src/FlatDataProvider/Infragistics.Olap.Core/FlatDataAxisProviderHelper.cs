@@ -167,6 +167,7 @@ namespace Infragistics.Olap.Core
                     }
                     else
                     {
+                        this._tupleMetadataItems[index] = rowsMetadata;
                         this.Positions[index] = tuple;
                     }
                     foreach (var tpItem in tp)
@@ -266,6 +267,7 @@ namespace Infragistics.Olap.Core
                                 }
                                 else
                                 {
+                                    this._tupleMetadataItems[index] = rowsMetadata1;
                                     this.Positions[index] = tuple;
                                 }
 
@@ -312,6 +314,7 @@ namespace Infragistics.Olap.Core
                         }
                         else
                         {
+                            this._tupleMetadataItems[index] = rm;
                             this.Positions[index] = tuple;
                         }
                         foreach (var tpItem in tp)
@@ -425,20 +428,26 @@ namespace Infragistics.Olap.Core
         private IDictionary<string, IEnumerable<Member>> GetLevelMembers(Task[] tasks, List<string> hierarchyNames,  IDictionary<string, IEnumerable<Member>> existingMembers)
         {
             Monitor.Enter(this._cubeCache);
-            for (int i = 0; i < hierarchyNames.Count; i++)
+            try
             {
-                var hierarchyName = hierarchyNames[i];
-                if ( !existingMembers.ContainsKey(hierarchyName))
+                for (int i = 0; i < hierarchyNames.Count; i++)
                 {
-                    var members = ((Task<IEnumerable<Member>>)tasks[i]).Result;
-                    foreach (var member in members)
+                    var hierarchyName = hierarchyNames[i];
+                    if ( !existingMembers.ContainsKey(hierarchyName))
                     {
-                        this._cubeCache.AddMember(member);
+                        var members = ((Task<IEnumerable<Member>>)tasks[i]).Result;
+                        foreach (var member in members)
+                        {
+                            this._cubeCache.AddMember(member);
+                        }
+                        existingMembers.Add(hierarchyName, members);
                     }
-                    existingMembers.Add(hierarchyName, members);
                 }
             }
-            Monitor.Exit(this._cubeCache);
+            finally
+            {
+                Monitor.Exit(this._cubeCache);
+            }
             return existingMembers;
         }
 

@@ -117,15 +117,22 @@ namespace Infragistics.Olap.Core
 			var continuation = membersTask.ContinueWith(
 					t =>
 					{
-						var rowsMetadata = this.DataProvider.GetRowsMetadata(tuple.Members.ToArray(), toIndex + 1).ToList();
-						this._providerHelper.FillAxis(_axisElements,
-												toIndex, tuplePrototype, t.Result, rowsMetadata, this._axisMember.UniqueName, tuples);
-						this.Axis = new Axis(tuples, tuple.ItemsCount)
+						try
 						{
-							Name = axisName
-						};
-						
-						tcs.SetResult( this.Axis);
+							var rowsMetadata = this.DataProvider.GetRowsMetadata(tuple.Members.ToArray(), toIndex + 1).ToList();
+							this._providerHelper.FillAxis(_axisElements,
+													toIndex, tuplePrototype, t.Result, rowsMetadata, this._axisMember.UniqueName, tuples);
+							this.Axis = new Axis(tuples, tuple.ItemsCount)
+							{
+								Name = axisName
+							};
+
+							tcs.SetResult( this.Axis);
+						}
+						catch (Exception e)
+						{
+							tcs.SetException(e);
+						}
 
 						return;
 					}

@@ -292,6 +292,8 @@ namespace Infragistics.Olap.Core
 				TaskFactory taskFactory = new TaskFactory();
 				return taskFactory.ContinueWhenAll<Result>(tasksArray, (t) =>
 				{
+					// an axis that failed fails the result
+					Task.WaitAll(t);
 					return EvaluateResultImpl(columnsAxisProvider, rowsAxisProvider, measures);
 				});
 			}

@@ -107,9 +107,11 @@ namespace Infragistics.Olap.Core
                     validToIndex = i;
                 }                
 
-                if (validToIndex < axisLevelMemberCount.Count - 1)
+                // axisLevelMemberCount leaves the measures out: count the hierarchies that stay valid
+                var validLevelCount = _axisElements.Take(validToIndex + 1).Count(e => !(e is MeasureList));
+                if (validLevelCount < axisLevelMemberCount.Count)
                 {
-                    for (var i = validToIndex + 1; i < axisLevelMemberCount.Count; i++)
+                    for (var i = validLevelCount; i < axisLevelMemberCount.Count; i++)
                     {
                         levelMembersToRetrieve.Add(axisLevelMemberCount[i]);
                     }
@@ -126,14 +128,22 @@ namespace Infragistics.Olap.Core
                 .ContinueWith(
                 (t) =>
                 {
-                    ResetAxisState(validToIndex, newAxisElements, tuplePrototype, t.Result, tuples, prevAxis.Name, tcs, true);
+                    try
+                    {
+                        ResetAxisState(validToIndex, newAxisElements, tuplePrototype, t.Result, tuples, prevAxis.Name, tcs, true);
+                    }
+                    catch (Exception e)
+                    {
+                        tcs.SetException(e);
+                    }
                 });
 
                 return tcs.Task;
             }
             else
             {
-                
+                _providerHelper = new FlatDataAxisProviderHelper(this.DataProvider, _axisElements.Count, _cubeCache);
+                this.Axis = null;
                 return GenerateAxis(axisName);
             }
         }
@@ -191,13 +201,20 @@ namespace Infragistics.Olap.Core
                     .ContinueWith(
                     (t) =>
                     {
-                        _providerHelper.FillAxis(axisElements, 0, tuplePrototype,
-                            t.Result,
-                            levelMembers, null, tuples);
+                        try
+                        {
+                            _providerHelper.FillAxis(axisElements, 0, tuplePrototype,
+                                t.Result,
+                                levelMembers, null, tuples);
 
-                        this.Axis = new Axis(tuples, axisElements.Count) { Name = axisName };
+                            this.Axis = new Axis(tuples, axisElements.Count) { Name = axisName };
 
-                        tcs.SetResult(this.Axis);
+                            tcs.SetResult(this.Axis);
+                        }
+                        catch (Exception e)
+                        {
+                            tcs.SetException(e);
+                        }
                     });
 
                 return tcs.Task;
@@ -300,8 +317,15 @@ namespace Infragistics.Olap.Core
                 .ContinueWith(
                 (t) =>
                 {
-                    ResetAxisState(_axisElements.Count - 1, _axisElements, tuplePrototype, t.Result,
-                        new List<Tuple>(), axisName, tcs, false);
+                    try
+                    {
+                        ResetAxisState(_axisElements.Count - 1, _axisElements, tuplePrototype, t.Result,
+                            new List<Tuple>(), axisName, tcs, false);
+                    }
+                    catch (Exception e)
+                    {
+                        tcs.SetException(e);
+                    }
                 });
 
             return tcs.Task;
