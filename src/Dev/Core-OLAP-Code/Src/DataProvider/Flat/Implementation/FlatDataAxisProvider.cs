@@ -142,6 +142,7 @@ namespace Infragistics.Olap.Core
             }
             else
             {
+                
                 _providerHelper = new FlatDataAxisProviderHelper(this.DataProvider, _axisElements.Count, _cubeCache);
                 this.Axis = null;
                 return GenerateAxis(axisName);
