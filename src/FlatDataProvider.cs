@@ -165,11 +165,11 @@ namespace Infragistics.Olap.Core
 		public Task<IEnumerable<Kpi>> DiscoverKpisAsync(IEnumerable<KeyValueItem> properties, IEnumerable<KeyValueItem> restrictions)
 		{
 			TaskCompletionSource<IEnumerable<Kpi>> result = new TaskCompletionSource<IEnumerable<Kpi>>();
-			result.SetResult((new List<Kpi>()));
+			result.SetResult(new List<Kpi>());
 			return result.Task;
 		}
 
-		public System.Collections.Generic.IEnumerable<Infragistics.Olap.Core.Data.Member> DiscoverMembers(System.Collections.Generic.IEnumerable<KeyValueItem> properties, System.Collections.Generic.IEnumerable<KeyValueItem> restrictions)
+		public IEnumerable<Member> DiscoverMembers(IEnumerable<KeyValueItem> properties, IEnumerable<KeyValueItem> restrictions)
 		{
 			if (_levelMembers == null)
 			{
@@ -214,12 +214,12 @@ namespace Infragistics.Olap.Core
 			if (levelsArray.Length > 0)
 			{
 				Level level = levelsArray[0];
-				Hierarchy dh = _hierarchies.Where((h) => h.UniqueName == level.HierarchyUniqueName).First();
-				IEnumerable<RowMetadata> di = TableMetadata.RowsMetadataList;
+				Hierarchy hierarchy = _hierarchies.Where((h) => h.UniqueName == level.HierarchyUniqueName).First();
+				IEnumerable<RowMetadata> rowsMetadata = TableMetadata.RowsMetadataList;
 
 				lock (_locker)
 				{
-					CreateMembersFromMembersMetadata(levelsArray, 0, ".", null, dh, di);
+					CreateMembersFromMembersMetadata(levelsArray, 0, ".", null, hierarchy, rowsMetadata);
 				}
 
 				if (hierarchyRestriction != null && levelRestriction == null && memberRestriction == null)
@@ -394,10 +394,10 @@ namespace Infragistics.Olap.Core
 			}
 
 			// Asign excludedMembers
-			foreach (string targetAxis in _excludedMembers.Keys)
+			foreach (string excludedParentName in _excludedMembers.Keys)
 			{
 				DataMemberMetadata excludedParentMetadata;
-				if (_memberMetadata.TryGetValue(targetAxis, out excludedParentMetadata))
+				if (_memberMetadata.TryGetValue(excludedParentName, out excludedParentMetadata))
 				{
 					for (int rmi = 0; rmi < excludedParentMetadata.RowsMetadata.Count; rmi++)
 					{
@@ -412,10 +412,10 @@ namespace Infragistics.Olap.Core
 
 			_excludedMembers = missingParents;
 
-			foreach (string targetAxis in _excludedMembers.Keys)
+			foreach (string excludedParentName in _excludedMembers.Keys)
 			{
 				DataMemberMetadata excludedParentMetadata;
-				if (_memberMetadata.TryGetValue(targetAxis, out excludedParentMetadata))
+				if (_memberMetadata.TryGetValue(excludedParentName, out excludedParentMetadata))
 				{
 					if (!ExcludedMembersContainsParentName(excludedParentMetadata))
 					{
@@ -427,12 +427,12 @@ namespace Infragistics.Olap.Core
 				}
 			}
 
-			foreach (string targetAxis in _excludedMembers.Keys)
+			foreach (string excludedParentName in _excludedMembers.Keys)
 			{
 				DataMemberMetadata excludedParentMetadata;
-				if (_memberMetadata.TryGetValue(targetAxis, out excludedParentMetadata))
+				if (_memberMetadata.TryGetValue(excludedParentName, out excludedParentMetadata))
 				{
-					IList<DataMemberMetadata> excludedMembers = _excludedMembers[targetAxis].Values.ToList();
+					IList<DataMemberMetadata> excludedMembers = _excludedMembers[excludedParentName].Values.ToList();
 					for (int i = 0; i < excludedMembers.Count; i++)
 					{
 						DataMemberMetadata excludedMemberMetadata = excludedMembers[i];
@@ -971,11 +971,11 @@ namespace Infragistics.Olap.Core
 			}
 
 			// Measures Dimension
-			Dimension mesuresDimension = new Dimension();
-			mesuresDimension.DimensionType = DimensionType.Measure;
-			mesuresDimension.Caption = SourceMetadata.CubeMetadata.MeasuresDimensionMetadata.Caption;
-			mesuresDimension.UniqueName = EnsureNamePattern(SourceMetadata.CubeMetadata.MeasuresDimensionMetadata.Name);
-			dimensions.Add(mesuresDimension);
+			Dimension measuresDimension = new Dimension();
+			measuresDimension.DimensionType = DimensionType.Measure;
+			measuresDimension.Caption = SourceMetadata.CubeMetadata.MeasuresDimensionMetadata.Caption;
+			measuresDimension.UniqueName = EnsureNamePattern(SourceMetadata.CubeMetadata.MeasuresDimensionMetadata.Name);
+			dimensions.Add(measuresDimension);
 
 			if (SourceMetadata.CubeMetadata.DimensionsMetadata == null)
 			{
@@ -1206,7 +1206,7 @@ namespace Infragistics.Olap.Core
 
 			internal static string FormatNumericValue(string format, object value)
 			{
-				if (value == null || value == System.DBNull.Value)
+				if (value == null || value == DBNull.Value)
 				{
 					return string.Empty;
 				}
@@ -1219,59 +1219,59 @@ namespace Infragistics.Olap.Core
 					return value.ToString();
 				}
 
-				string iv = null;
+				string formattedValue = null;
 				switch (Type.GetTypeCode(underlyingType))
 				{
 					case TypeCode.Byte:
-						iv = ((Byte)value).ToString(format, NumberFormatInfo.CurrentInfo);
+						formattedValue = ((Byte)value).ToString(format, NumberFormatInfo.CurrentInfo);
 						break;
 
 					case TypeCode.SByte:
-						iv = ((SByte)value).ToString(format, NumberFormatInfo.CurrentInfo);
+						formattedValue = ((SByte)value).ToString(format, NumberFormatInfo.CurrentInfo);
 						break;
 
 					case TypeCode.Int16:
-						iv = ((Int16)value).ToString(format, NumberFormatInfo.CurrentInfo);
+						formattedValue = ((Int16)value).ToString(format, NumberFormatInfo.CurrentInfo);
 						break;
 
 					case TypeCode.Int32:
-						iv = ((Int32)value).ToString(format, NumberFormatInfo.CurrentInfo);
+						formattedValue = ((Int32)value).ToString(format, NumberFormatInfo.CurrentInfo);
 						break;
 
 					case TypeCode.Int64:
-						iv = ((Int64)value).ToString(format, NumberFormatInfo.CurrentInfo);
+						formattedValue = ((Int64)value).ToString(format, NumberFormatInfo.CurrentInfo);
 						break;
 
 					case TypeCode.UInt16:
-						iv = ((UInt16)value).ToString(format, NumberFormatInfo.CurrentInfo);
+						formattedValue = ((UInt16)value).ToString(format, NumberFormatInfo.CurrentInfo);
 						break;
 
 					case TypeCode.UInt32:
-						iv = ((UInt32)value).ToString(format, NumberFormatInfo.CurrentInfo);
+						formattedValue = ((UInt32)value).ToString(format, NumberFormatInfo.CurrentInfo);
 						break;
 
 					case TypeCode.UInt64:
-						iv = ((UInt64)value).ToString(format, NumberFormatInfo.CurrentInfo);
+						formattedValue = ((UInt64)value).ToString(format, NumberFormatInfo.CurrentInfo);
 						break;
 
 					case TypeCode.Single:
-						iv = ((Single)value).ToString(format, NumberFormatInfo.CurrentInfo);
+						formattedValue = ((Single)value).ToString(format, NumberFormatInfo.CurrentInfo);
 						break;
 
 					case TypeCode.Double:
-						iv = ((Double)value).ToString(format, NumberFormatInfo.CurrentInfo);
+						formattedValue = ((Double)value).ToString(format, NumberFormatInfo.CurrentInfo);
 						break;
 
 					case TypeCode.Decimal:
-						iv = ((Decimal)value).ToString(format, NumberFormatInfo.CurrentInfo);
+						formattedValue = ((Decimal)value).ToString(format, NumberFormatInfo.CurrentInfo);
 						break;
 				}
 
-				if (iv == null)
+				if (formattedValue == null)
 				{
-					iv = value.ToString();
+					formattedValue = value.ToString();
 				}
-				return iv;
+				return formattedValue;
 			}
 		}
 	}
