@@ -22,7 +22,7 @@ namespace Infragistics.Olap.Core
         {
             _cubeCache = cubeCache;
             this.DataProvider = (FlatDataProvider)dataProvider;
-            _axisElements = new List<ICoreOlapElement>( axisElements.Select( i => i));
+            _axisElements = new List<ICoreOlapElement>(axisElements);
             _providerHelper = new FlatDataAxisProviderHelper(dataProvider, axisElements.Count, cubeCache);
         }
 
@@ -40,7 +40,7 @@ namespace Infragistics.Olap.Core
             if (this.Axis != null)
             {
                 _prevAxisState = this.Axis;
-                _resetAxisElements = new List<ICoreOlapElement>( axisElements.Select(i => i ));
+                _resetAxisElements = new List<ICoreOlapElement>(axisElements);
                 _resetAxis = true;
             }
             else
@@ -191,14 +191,9 @@ namespace Infragistics.Olap.Core
                     }
                 }
 
-                var levelMembersToRetrieve = new List<KeyValuePair<string, int>>();
+                var rowsMetadata = this.DataProvider.TableMetadata.RowsMetadataList;
 
-                var validRowsMetadata = this.DataProvider.TableMetadata.RowsMetadataList;
-                var levelMembers = validRowsMetadata;
-
-                levelMembersToRetrieve = axisLevelMemberCount;
-
-                this._providerHelper.GetLevelMembers(levelMembersToRetrieve)
+                this._providerHelper.GetLevelMembers(axisLevelMemberCount)
                     .ContinueWith(
                     (t) =>
                     {
@@ -206,7 +201,7 @@ namespace Infragistics.Olap.Core
                         {
                             _providerHelper.FillAxis(axisElements, 0, tuplePrototype,
                                 t.Result,
-                                levelMembers, null, tuples);
+                                rowsMetadata, null, tuples);
 
                             this.Axis = new Axis(tuples, axisElements.Count) { Name = axisName };
 
@@ -283,20 +278,15 @@ namespace Infragistics.Olap.Core
             var tcs = new TaskCompletionSource<Axis>();
 
             var cubeRowsMetadata = new List<KeyValuePair<Tuple, IList<RowMetadata>>>();
-            var workingTuples = new List<Tuple>();
 
             for (int i = 0; i < _providerHelper.PositionResolver.Positions.Count; i++)
             {
-                var member = (Tuple)_providerHelper.PositionResolver.Positions[i];
-                var rowMetadata = this.DataProvider.GetRowsMetadata(member.Members.ToArray(), member.ItemsCount)
+                var tuple = (Tuple)_providerHelper.PositionResolver.Positions[i];
+                var rowsMetadata = this.DataProvider.GetRowsMetadata(tuple.Members.ToArray(), tuple.ItemsCount)
                     .Where(rm => !rm.IsExcluded).ToList();
-                if (rowMetadata.Count > 0)
-                {
-                    workingTuples.Add(member);
-                }
                 cubeRowsMetadata.Add(
                     new KeyValuePair<Tuple, IList<RowMetadata>>(
-                        member, rowMetadata));
+                        tuple, rowsMetadata));
             }
 
             if (cubeRowsMetadata.Count > 0)

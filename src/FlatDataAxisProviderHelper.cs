@@ -157,7 +157,7 @@ namespace Infragistics.Olap.Core
                 else
                 {
                     var tuple = new Tuple(tp);
-                    var rowsMetadata = rm.Where(rm1 => !rm1.IsExcluded).ToList();
+                    var rowsMetadata = rm.Where(r => !r.IsExcluded).ToList();
 
                     var index = this.PositionResolver.GetPositionIndex(tuple);
                     if (index == -1)
@@ -256,18 +256,18 @@ namespace Infragistics.Olap.Core
 
                             if (elementIndex == axisElements.Count - 1)
                             {
-                                var rowsMetadata1 = rm.Where(rm1 => !rm1.IsExcluded).ToList();
+                                var includedRowsMetadata = rm.Where(r => !r.IsExcluded).ToList();
                                 var tuple = new Tuple(tp);
 
                                 var index = this.PositionResolver.GetPositionIndex(tuple);
                                 if (index == -1)
                                 {
-                                    this._tupleMetadataItems.Add(Positions.Count, rowsMetadata1);
+                                    this._tupleMetadataItems.Add(Positions.Count, includedRowsMetadata);
                                     this.Positions.Add(tuple);
                                 }
                                 else
                                 {
-                                    this._tupleMetadataItems[index] = rowsMetadata1;
+                                    this._tupleMetadataItems[index] = includedRowsMetadata;
                                     this.Positions[index] = tuple;
                                 }
 
@@ -276,7 +276,7 @@ namespace Infragistics.Olap.Core
                                     tpItem.Position = tuple;
                                 }
                                  
-                                if (rowsMetadata1.Count > 0)
+                                if (includedRowsMetadata.Count > 0)
                                     tuples.Add(tuple);
 
                             }
@@ -304,7 +304,7 @@ namespace Infragistics.Olap.Core
                     if (elementIndex == axisElements.Count - 1)
                     {
                         var tuple = new Tuple(tp);
-                        var rm = rowsMetadata.Where( rm1 => !rm1.IsExcluded).ToList();
+                        var rm = rowsMetadata.Where( r => !r.IsExcluded).ToList();
 
                         var index = this.PositionResolver.GetPositionIndex( tuple);
                         if ( index == -1)
@@ -338,7 +338,6 @@ namespace Infragistics.Olap.Core
         /// <returns>Task&lt;IDictionary&lt;string, IEnumerable&lt;Member&gt;&gt;&gt;.</returns>
         public Task<IDictionary<string, IEnumerable<Member>>> GetLevelMembers(IList<KeyValuePair<string, int>> axisElements)
         {
-            var cubeMetaItemsCache = this._cubeCache;
             if ( axisElements.Count == 0)
             {
                 var empty = new TaskCompletionSource<IDictionary<string, IEnumerable<Member>>>();
@@ -352,7 +351,7 @@ namespace Infragistics.Olap.Core
             {
                 var hierarchyName = axisElements[i].Key;
                 var levelDepth = axisElements[i].Value;
-                var level = cubeMetaItemsCache.LevelItems.Where(e => e.HierarchyUniqueName == hierarchyName && e.Depth == levelDepth).FirstOrDefault();
+                var level = _cubeCache.LevelItems.Where(e => e.HierarchyUniqueName == hierarchyName && e.Depth == levelDepth).FirstOrDefault();
                 if (!hierarchyLevels.ContainsKey(hierarchyName))
                 {
                     hierarchyLevels.Add(hierarchyName, level);
@@ -378,7 +377,6 @@ namespace Infragistics.Olap.Core
         /// <returns>Task&lt;IDictionary&lt;string, IEnumerable&lt;Member&gt;&gt;&gt;.</returns>
         private Task<IDictionary<string, IEnumerable<Member>>> GetLevelMembers(IDictionary<string, Level> hierarchyLevels)
         {
-            var cubeMetaItemsCache = this._cubeCache;
             var existingMembers = new Dictionary<string, IEnumerable<Member>>();
             var hierarchyNames = new List<string>();
             IList<Member> members = null;
@@ -386,7 +384,7 @@ namespace Infragistics.Olap.Core
             {
                 var uniqueName = kv.Value.UniqueName;
 
-                if (cubeMetaItemsCache.IsLevelLoaded(uniqueName) && cubeMetaItemsCache.TryGetMembersForLevel(uniqueName, ref members))
+                if (_cubeCache.IsLevelLoaded(uniqueName) && _cubeCache.TryGetMembersForLevel(uniqueName, ref members))
                 {
                     existingMembers.Add(kv.Key, members);
                 }

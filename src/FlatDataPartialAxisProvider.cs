@@ -93,7 +93,7 @@ namespace Infragistics.Olap.Core
 			{
 				if (i < toIndex)
 				{
-					tuplePrototype[i] = ( ( Tuple ) this._axisMember.Position ).Members[i].Clone();
+					tuplePrototype[i] = tuple.Members[i].Clone();
 				}
 				else if (i == toIndex)
 				{
@@ -114,7 +114,7 @@ namespace Infragistics.Olap.Core
 			}
 
 			var membersTask = this._providerHelper.GetLevelMembers(hierarchies);
-			var continuation = membersTask.ContinueWith(
+			membersTask.ContinueWith(
 					t =>
 					{
 						try
