@@ -18,7 +18,7 @@ namespace Infragistics.Olap.DataProvider.Flat.Tests
     }
 
     /// <summary>
-    /// The caller of the tests: the sales of the issues, their cube, the levels cache and the measures.
+    /// The caller of the tests: the sales, their cube, the levels cache and the measures.
     /// </summary>
     internal class Pivot
     {

@@ -89,7 +89,7 @@ namespace Infragistics.Olap.Core
         {
             if (this._size == this._dataRowsMetadata.Length)
             {
-                this.IncereaseCapacity();
+                this.IncreaseCapacity();
             }
             this._dataRowsMetadata[this._size++] = rowMetadata;
         }
@@ -103,7 +103,7 @@ namespace Infragistics.Olap.Core
         {
             if (this._size == this._dataRowsMetadata.Length)
             {
-                this.IncereaseCapacity();
+                this.IncreaseCapacity();
             }
             Array.Copy(_dataRowsMetadata, index, _dataRowsMetadata, index + 1, _size - index);
             _dataRowsMetadata[index] = rowMetadata;
@@ -124,7 +124,7 @@ namespace Infragistics.Olap.Core
 
         }
 
-        private void IncereaseCapacity()
+        private void IncreaseCapacity()
         {
             RowMetadata[] newArr = new RowMetadata[_size + 1];
             Array.Copy(this._dataRowsMetadata, 0, newArr, 0, this._size);
